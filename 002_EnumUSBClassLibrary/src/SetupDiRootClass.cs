@@ -109,7 +109,7 @@ namespace EnumUSBClassLibrary
 										device = SetupDiCommon.GetChildDeviceInstanceHandle(device);
 									}
 
-									string hardwareId = SetupDiCommon.GetDeviceRegistryPropertyValue(device, SetupDiCommon.SPDRP_HARDWAREID, SetupDiCommon.REG_SZ);
+									string hardwareId = SetupDiCommon.GetDeviceRegistryPropertyValue(device, (uint)SetupDiCommon.SetupDiGetDeviceRegistryPropertyEnum.SPDRP_HARDWAREID, (uint)SetupDiCommon.RegistryTypes.REG_SZ);
 
 									if (!string.IsNullOrEmpty(hardwareId))
 									{
@@ -171,7 +171,7 @@ namespace EnumUSBClassLibrary
 						}
 
 
-						string hardwareId = SetupDiCommon.GetDeviceRegistryPropertyValue(device, SetupDiCommon.SPDRP_HARDWAREID, SetupDiCommon.REG_SZ);
+						string hardwareId = SetupDiCommon.GetDeviceRegistryPropertyValue(device, (uint)SetupDiCommon.SetupDiGetDeviceRegistryPropertyEnum.SPDRP_HARDWAREID, (uint)SetupDiCommon.RegistryTypes.REG_SZ);
 
 						if (!string.IsNullOrEmpty(hardwareId))
 						{
@@ -201,7 +201,7 @@ namespace EnumUSBClassLibrary
 		{
 			List<uint> foundDeviceHandles = null;
 
-			Guid classGuid = new Guid(SetupDiCommon.GUID_USB_DEVICE);
+			Guid classGuid = new Guid(SetupDiCommon.DeviceInterfaceClass.USBDEVICE);
 
 			IntPtr hwndParent = IntPtr.Zero;
 
@@ -209,9 +209,9 @@ namespace EnumUSBClassLibrary
 				ref classGuid,
 				null,
 				hwndParent,
-				SetupDiCommon.SetupDiGetClassDevsFlags.DIGCF_DEVICEINTERFACE | SetupDiCommon.SetupDiGetClassDevsFlags.DIGCF_PRESENT);
+				(uint)(SetupDiCommon.DiGetClassFlags.DIGCF_DEVICEINTERFACE | SetupDiCommon.DiGetClassFlags.DIGCF_PRESENT));
 
-			if (hDevInfoSet != SetupDiCommon.INVALID_HANDLE_VALUE)
+			if (hDevInfoSet != (IntPtr)SetupDiCommon.OpenConstants.INVALID_HANDLE_VALUE)
 			{
 				SetupDiCommon.SP_DEVINFO_DATA DevInfoData = new SetupDiCommon.SP_DEVINFO_DATA();
 				// SetupDiEnumDeviceInfo requires cbSize set to the struct size. The loop stops at
@@ -242,11 +242,11 @@ namespace EnumUSBClassLibrary
 			IntPtr hwndParent = IntPtr.Zero;
 			IntPtr hDevInfoSet = SetupDiCommon.SetupDiGetClassDevs(
 				ref classGuid,
-				SetupDiCommon.LPTENUM,
+				SetupDiCommon.SetupDiEnumrator.LPTENUM,
 				hwndParent,
-				SetupDiCommon.SetupDiGetClassDevsFlags.DIGCF_ALLCLASSES | SetupDiCommon.SetupDiGetClassDevsFlags.DIGCF_PRESENT);
+				(uint)(SetupDiCommon.DiGetClassFlags.DIGCF_ALLCLASSES | SetupDiCommon.DiGetClassFlags.DIGCF_PRESENT));
 
-			if (hDevInfoSet != SetupDiCommon.INVALID_HANDLE_VALUE)
+			if (hDevInfoSet != (IntPtr)SetupDiCommon.OpenConstants.INVALID_HANDLE_VALUE)
 			{
 				SetupDiCommon.SP_DEVINFO_DATA DevInfoData = new SetupDiCommon.SP_DEVINFO_DATA();
 				DevInfoData.cbSize = (uint)Marshal.SizeOf(DevInfoData);
@@ -273,7 +273,7 @@ namespace EnumUSBClassLibrary
 					}
 
 
-					string hardwareId = SetupDiCommon.GetDeviceRegistryPropertyValue(DevInfoData.DevInst, SetupDiCommon.SPDRP_HARDWAREID, SetupDiCommon.REG_SZ);
+					string hardwareId = SetupDiCommon.GetDeviceRegistryPropertyValue(DevInfoData.DevInst, (uint)SetupDiCommon.SetupDiGetDeviceRegistryPropertyEnum.SPDRP_HARDWAREID, (uint)SetupDiCommon.RegistryTypes.REG_SZ);
 
 					if (!string.IsNullOrEmpty(hardwareId))
 					{

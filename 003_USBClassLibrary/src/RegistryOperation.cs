@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using USBClass;
+using static USBClassLibrary.USBClass;
 using Microsoft.Win32;
 
 namespace USBClassLibrary
