@@ -1108,7 +1108,7 @@ namespace DriverInstallHelper.ViewModel
         {
             var deviceList = new ObservableCollection<DeviceInfo>();
 
-            List<EnumUSBClassLibrary.SetupDiRootClass.FoundUsbDeviceInfo> listFound = SearchUsbDevice.EnumrateUsbDevice();
+            List<EnumUSBClassLibrary.SetupDiRootClass.FoundUsbDeviceInfo> listFound = SetupDiRootClass.EnumrateUsbDeviceInfo();
             if ((listFound == null) || (listFound.Count <= 0))
             {
                 return deviceList;
