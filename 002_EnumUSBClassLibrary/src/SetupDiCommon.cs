@@ -863,6 +863,7 @@ namespace EnumUSBClassLibrary
                     // first NUL of the multi-string.
                     if (hardId != null && hardId.IndexOf(deviceId, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
+                        deviceKind = hardId;
                         string enumName = GetDeviceRegistryPropertyValue(deviceInfoSet,
                                                                         RelatedinfoData,
                                                                         (uint)SetupDiGetDeviceRegistryPropertyEnum.SPDRP_ENUMERATOR_NAME,

@@ -82,10 +82,10 @@ namespace EnumUSBClassLibrary
 						{
 							foreach (uint child in childDevices)
 							{
-								// Reset for every child, so a non-printer child that is not a
-								// BrDit device reaches the image and port checks with 0 rather
-								// than its own handle.
-								uint device = 0;
+								// Starts at the child itself, so a non-printer child that is not
+								// a BrDit device reaches the image and port checks with its own
+								// handle.
+								uint device = child;
 
 								if (SetupDiPrinterClass.IsPrinterDevice(child))
 								{
