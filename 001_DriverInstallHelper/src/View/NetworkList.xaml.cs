@@ -29,6 +29,8 @@ namespace DriverInstallHelper.View
 
         private void Download_Click(object sender, RoutedEventArgs e)
         {
+            MainWindowViewModel mainViewModle = ((Button)sender).DataContext as MainWindowViewModel;
+            mainViewModle.InstallDriverCommand_Custom.Execute(mainViewModle.SelectedDevice);
         }
 
         /// <summary>

@@ -1097,10 +1097,12 @@ namespace DriverInstallHelper.ViewModel
 
         public void USBPort_USBDeviceAttached(object sender, USBClassLibrary.USBClass.USBDeviceEventArgs e)
         {
+            StartDispatcherTimer();
         }
 
         public void USBPort_USBDeviceRemoved(object sender, USBClassLibrary.USBClass.USBDeviceEventArgs e)
         {
+            StartDispatcherTimer();
         }
        
 
