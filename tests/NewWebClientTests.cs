@@ -13,10 +13,10 @@ namespace DriverInstallHelper.Tests
     public class NewWebClientTests
     {
         /// <summary>
-        /// Serves one request on 127.0.0.1: the body's first part, then, unless stall is set, the
-        /// rest.
+        /// Serves one request on 127.0.0.1: the body in four parts with a pause before each of
+        /// the last three, or, with stall set, its first part alone.
         /// </summary>
-        private static string Serve(byte[] body, bool stall, CancellationToken stop)
+        private static string Serve(byte[] body, int pause, bool stall, CancellationToken stop)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -31,15 +31,20 @@ namespace DriverInstallHelper.Tests
             {
                 HttpListenerContext context = listener.GetContext();
                 context.Response.ContentLength64 = body.Length;
-                context.Response.OutputStream.Write(body, 0, body.Length / 2);
-                context.Response.OutputStream.Flush();
-                if (stall)
+                int part = body.Length / 4;
+                for (int i = 0; i < 4; i++)
                 {
-                    stop.WaitHandle.WaitOne(TimeSpan.FromSeconds(20));
-                }
-                else
-                {
-                    context.Response.OutputStream.Write(body, body.Length / 2, body.Length - body.Length / 2);
+                    if (i > 0)
+                    {
+                        if (stall)
+                        {
+                            stop.WaitHandle.WaitOne(TimeSpan.FromSeconds(20));
+                            break;
+                        }
+                        Thread.Sleep(pause);
+                    }
+                    context.Response.OutputStream.Write(body, i * part, i < 3 ? part : body.Length - 3 * part);
+                    context.Response.OutputStream.Flush();
                 }
                 context.Response.Close();
                 listener.Stop();
@@ -58,14 +63,15 @@ namespace DriverInstallHelper.Tests
         }
 
         [Fact]
-        public void DownloadSavesTheServedBytes()
+        public void DownloadThatKeepsSendingSavesTheServedBytes()
         {
             byte[] body = new byte[200000];
             new Random(7).NextBytes(body);
             string file = Path.GetTempFileName();
             using (var stop = new CancellationTokenSource())
             {
-                AsyncCompletedEventArgs result = Download(Serve(body, false, stop.Token), file, 10);
+                // Each part restarts the one-second count, though the whole takes longer.
+                AsyncCompletedEventArgs result = Download(Serve(body, 500, false, stop.Token), file, 1);
 
                 Assert.Null(result.Error);
                 Assert.False(result.Cancelled);
@@ -82,7 +88,7 @@ namespace DriverInstallHelper.Tests
             using (var stop = new CancellationTokenSource())
             {
                 DateTime start = DateTime.Now;
-                AsyncCompletedEventArgs result = Download(Serve(body, true, stop.Token), file, 2);
+                AsyncCompletedEventArgs result = Download(Serve(body, 0, true, stop.Token), file, 2);
                 stop.Cancel();
 
                 Assert.True(result.Cancelled);
