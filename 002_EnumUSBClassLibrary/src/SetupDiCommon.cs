@@ -433,6 +433,14 @@ namespace EnumUSBClassLibrary
                         out uint requiredSize
                         );
 
+        /// <summary>
+        /// Frees a device information set that SetupDiGetClassDevs returned. Each caller destroys
+        /// its set once its enumeration is done.
+        /// </summary>
+        [DllImport("setupapi.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool SetupDiDestroyDeviceInfoList(IntPtr deviceInfoSet);
+
         [DllImport("setupapi.dll", SetLastError = true, CharSet = CharSet.Auto)]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool SetupDiRemoveDevice(
@@ -649,6 +657,7 @@ namespace EnumUSBClassLibrary
                         break;
                     }
                 }
+                SetupDiDestroyDeviceInfoList(deviceInfoSet);
             }
             return ret;
         }
@@ -821,6 +830,7 @@ namespace EnumUSBClassLibrary
                         break;
                     }
                 }
+                SetupDiDestroyDeviceInfoList(deviceInfoSet);
             }
             return ret;
         }
@@ -904,6 +914,10 @@ namespace EnumUSBClassLibrary
                                     // The child list is rebuilt on every poll, because removal and
                                     // re-enumeration create new devnode handles.
                                     List<uint> ChildDevInstList = EnumrateChildDeviceInstanceHandle(parentDevInst);
+                                    if (ChildDevInstList == null)
+                                    {
+                                        continue;
+                                    }
                                     foreach (UInt32 RelatedDevinst in ChildDevInstList)
                                     {
                                         string driver = GetDeviceRegistryPropertyValue(RelatedDevinst,
@@ -924,6 +938,7 @@ namespace EnumUSBClassLibrary
                         }
                     }
                 }
+                SetupDiDestroyDeviceInfoList(deviceInfoSet);
             }
             return ret;
         }

@@ -76,6 +76,7 @@ namespace EnumUSBClassLibrary
                         break;
                     }
                 }
+                SetupDiCommon.SetupDiDestroyDeviceInfoList(deviceInfoSet);
             }
             return ret;
         }

@@ -79,6 +79,7 @@ namespace EnumUSBClassLibrary
                         }
                     }
                 }
+                SetupDiCommon.SetupDiDestroyDeviceInfoList(deviceInfoSet);
             }
             return ret;
         }

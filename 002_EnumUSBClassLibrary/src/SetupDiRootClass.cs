@@ -226,6 +226,7 @@ namespace EnumUSBClassLibrary
 
 					foundDeviceHandles.Add(DevInfoData.DevInst);
 				}
+				SetupDiCommon.SetupDiDestroyDeviceInfoList(hDevInfoSet);
 			}
 
 			return foundDeviceHandles;
@@ -288,6 +289,7 @@ namespace EnumUSBClassLibrary
 					result.Add(info);
 
 				}
+				SetupDiCommon.SetupDiDestroyDeviceInfoList(hDevInfoSet);
 			}
 
 			return result;

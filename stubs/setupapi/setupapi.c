@@ -202,6 +202,12 @@ void *SetupDiGetClassDevs(const GUID *classGuid, const char *enumerator, void *h
     return set;
 }
 
+/* Frees a set that SetupDiGetClassDevs made. */
+int SetupDiDestroyDeviceInfoList(devinfo_set *set)
+{
+    free(set);
+    return 1;
+}
 
 int SetupDiEnumDeviceInfo(devinfo_set *set, uint32_t index, SP_DEVINFO_DATA *data)
 {
