@@ -103,12 +103,18 @@ namespace DriverInstallHelper.Tests
             try
             {
                 Assert.Equal("VID_04F9&PID_0456", new RegistryOperation().GetV_PidByPrinterName("Brother HL-L2350DW series", ref defaultPort));
+                Assert.Equal("USB002", defaultPort);
+
+                // A queue's device without Device Parameters has no default port, but its device is
+                // still found.
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(Enum + HlPrint + @"\Device Parameters");
+                Assert.Equal("VID_04F9&PID_0456", new RegistryOperation().GetV_PidByPrinterName("Brother HL-L2350DW series", ref defaultPort));
+                Assert.Equal(string.Empty, defaultPort);
             }
             finally
             {
                 Directory.Delete(windowsName);
             }
-            Assert.Equal("USB002", defaultPort);
 
             defaultPort = string.Empty;
             Assert.Equal(string.Empty, new RegistryOperation().GetV_PidByPrinterName("Brother MFC-L2710DW series", ref defaultPort));

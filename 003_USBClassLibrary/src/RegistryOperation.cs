@@ -69,7 +69,7 @@ namespace USBClassLibrary
                         using (RegistryKey key2 = OpenKey(key, key.GetSubKeyNames().FirstOrDefault()))
                         {
                             if (key2 == null)
-                                return false;
+                                continue;
                             // GetRegValue returns an empty string for a missing value, so a device
                             // without a ContainerID never matches a stored non-empty id.
                             if (GetRegValue(key2, "ContainerID").ToString() == properties["ContainerID"].ToString())
@@ -264,8 +264,8 @@ namespace USBClassLibrary
                                 using (RegistryKey deviceKey1 = OpenKey(deviceKey, "Device Parameters"))
                                 {
                                     // The default port comes from the queue's own device node,
-                                    // read before the USB scan.
-                                    defaultPort = deviceKey1.GetValue("PortName").ToString(); //获取默认端口
+                                    // read before the USB scan; it is empty when the node has none.
+                                    defaultPort = GetRegValue(deviceKey1, "PortName").ToString(); //获取默认端口
                                 }
 
                                 if (deviceKey == null) return string.Empty;
@@ -281,7 +281,7 @@ namespace USBClassLibrary
                                             {
                                                 using (RegistryKey hardwarekey = OpenKey(usbSubKey, usbSubKey.GetSubKeyNames().First()))
                                                 {
-                                                    var _containerId = hardwarekey.GetValue("ContainerID").ToString();
+                                                    var _containerId = GetRegValue(hardwarekey, "ContainerID").ToString();
                                                     if (_containerId == containerId)
                                                     {
                                                         var hardwares = GetRegValue(hardwarekey, "HardwareID");
