@@ -77,6 +77,8 @@ namespace DriverInstallHelper.View
         #region Event for windows controls
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
+            // As with Return, the download stops before the window goes away.
+            this.viewModel.CancelDownload();
             this.Close();
         }
 

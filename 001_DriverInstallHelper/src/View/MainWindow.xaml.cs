@@ -86,7 +86,7 @@ namespace DriverInstallHelper.View
             }
             catch (Exception ex)
             {
-                
+                MainWindowViewModel.Log("MainWindow InitializeError:" + ex.Message);
             }
         }
 
@@ -203,7 +203,10 @@ namespace DriverInstallHelper.View
 
                 // 操作系统类型[32位OR64位]
                 CurrentOSArchName = managObj["OSArchitecture"].ToString();
+                managObj.Dispose();
             }
+            ManagObjCollection.Dispose();
+            mos.Dispose();
 
             if(string.IsNullOrEmpty(CurrentOSName) || string.IsNullOrEmpty(CurrentOSArchName))
             {

@@ -184,7 +184,10 @@ namespace DriverInstallHelper.ViewModel
                         MainWindowViewModel.isDownloadSuccess = false;
                         
                         this.CloseEvent();
-                        ((MainWindow)Application.Current.MainWindow).ShowDialog();
+                        if (!(((MainWindow)Application.Current.MainWindow).IsVisible))
+                        {
+                            ((MainWindow)Application.Current.MainWindow).ShowDialog();
+                        }
                     }
                     else
                     {
