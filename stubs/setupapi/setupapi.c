@@ -17,6 +17,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <time.h>
 
 #define CR_SUCCESS 0x00
 #define CR_INVALID_DEVNODE 0x05
@@ -58,6 +59,7 @@ typedef struct {
     char *field[F_COUNT];
     int present;
     int removed;
+    double back_at;
 } devnode;
 
 typedef struct {
@@ -92,9 +94,33 @@ static void unload(void)
     loaded_file = NULL;
 }
 
+static double now(void)
+{
+    struct timespec clock;
+    clock_gettime(CLOCK_MONOTONIC, &clock);
+    return clock.tv_sec + clock.tv_nsec / 1e9;
+}
+
+/* Re-enumerated devnodes whose time has come are present again, with their reinstall descriptions. */
+static void settle(void)
+{
+    for (int i = 0; i < node_count; i++) {
+        devnode *node = &nodes[i];
+        if (node->back_at != 0 && node->back_at <= now()) {
+            node->back_at = 0;
+            node->present = 1;
+            if (node->field[F_REINSTALL][0] != '\0') {
+                free(node->field[F_DESC]);
+                node->field[F_DESC] = strdup(node->field[F_REINSTALL]);
+            }
+        }
+    }
+}
+
 /* Reads the tree again when DEVICE_TREE names another file than the one loaded. */
 static void load(void)
 {
+    settle();
     const char *path = getenv("DEVICE_TREE");
     if (path == NULL || (loaded_file != NULL && strcmp(path, loaded_file) == 0))
         return;
@@ -120,6 +146,7 @@ static void load(void)
         }
         node->present = strcmp(node->field[F_PRESENT], "1") == 0;
         node->removed = 0;
+        node->back_at = 0;
     }
     fclose(file);
 }
@@ -302,7 +329,8 @@ int SetupDiRemoveDevice(devinfo_set *set, SP_DEVINFO_DATA *data)
     return 1;
 }
 
-/* The removed devnodes below devInst are present again, with their reinstall descriptions. */
+/* The removed devnodes below devInst come back a second and a half later, as Plug and Play
+ * installs them again in the background. */
 int CM_Reenumerate_DevNode_Ex(uint32_t devInst, uint32_t flags, void *machine)
 {
     (void)flags;
@@ -314,11 +342,7 @@ int CM_Reenumerate_DevNode_Ex(uint32_t devInst, uint32_t flags, void *machine)
         devnode *node = &nodes[i - 1];
         if (node->removed && is_below(i, devInst)) {
             node->removed = 0;
-            node->present = 1;
-            if (node->field[F_REINSTALL][0] != '\0') {
-                free(node->field[F_DESC]);
-                node->field[F_DESC] = strdup(node->field[F_REINSTALL]);
-            }
+            node->back_at = now() + 1.5;
         }
     }
     return CR_SUCCESS;
