@@ -139,7 +139,7 @@ namespace DriverInstallHelper
                     using (System.IO.Stream outputStream = System.IO.File.Create(fileName))
                     {
                         const int size = 4096;
-                        byte[] bytes = new byte[4096];
+                        byte[] bytes = new byte[size];
                         for (; ; )
                         {
                             int numBytes = myStream.Read(bytes, 0, size);

@@ -510,7 +510,7 @@ namespace EnumUSBClassLibrary
         {
             uint ret = 0;
             uint parent = 0;
-            if (CM_Get_Parent(out parent, devInst, 0) == 0)
+            if (CM_Get_Parent(out parent, devInst, 0) == (int)CrPrefixedErrorCode.CR_SUCCESS)
             {
                 ret = parent;
             }
@@ -525,7 +525,7 @@ namespace EnumUSBClassLibrary
         {
             uint ret = 0;
             uint childDevinst = 0;
-            if (CM_Get_Child(out childDevinst, devInst, 0) == 0)
+            if (CM_Get_Child(out childDevinst, devInst, 0) == (int)CrPrefixedErrorCode.CR_SUCCESS)
             {
                 ret = childDevinst;
             }
@@ -553,7 +553,7 @@ namespace EnumUSBClassLibrary
             while (!bGetNext)
             {
                 UInt32 nextDevInst = 0;
-                if (CM_Get_Sibling(out nextDevInst, childDevinst, 0) == 0)
+                if (CM_Get_Sibling(out nextDevInst, childDevinst, 0) == (int)CrPrefixedErrorCode.CR_SUCCESS)
                 {
                     ret.Add(nextDevInst);
                 }
