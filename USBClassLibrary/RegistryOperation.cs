@@ -27,15 +27,15 @@ namespace USBClassLibrary
 		/// 获取打印机基本信息
 		/// </summary>
 		/// <param name="entityInfo">设备信息实体</param>
-		/// <param name="reuslt">结果</param>
-		public Dictionary<string, object> GetPrinterInfo(DeviceProperties entityInfo, ref bool reuslt)
+		/// <param name="result">结果</param>
+		public Dictionary<string, object> GetPrinterInfo(DeviceProperties entityInfo, ref bool result)
         {
             /*必须按顺序执行 1->2->3*/
             if (GetContainerID(entityInfo.HardwareId) && GetHardwareId())
             {
                 // GetPortName matches queues against the ContainerID and HardWareID stored by the
                 // first two steps, so it must run after both have succeeded.
-                reuslt = GetPortName();//3 ！！！
+                result = GetPortName();//3 ！！！
                 // The HardwareId is expected in a "USB\VID_xxxx&PID_xxxx" shape: Substring(4, 8)
                 // takes "VID_xxxx" and Substring(13, 8) takes "PID_xxxx", skipping the "&". A
                 // shorter id throws ArgumentOutOfRangeException.
@@ -43,8 +43,8 @@ namespace USBClassLibrary
                 properties["PID"] = entityInfo.HardwareId.Substring(13, 8).ToUpper();
                 return properties;
             }
-            // On failure an empty dictionary is returned and reuslt is left unchanged, so callers
-            // should check the count rather than rely on reuslt alone.
+            // On failure an empty dictionary is returned and result is left unchanged, so callers
+            // should check the count rather than rely on result alone.
             return new Dictionary<string, object>();
         }
 

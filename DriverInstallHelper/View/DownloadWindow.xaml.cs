@@ -15,7 +15,7 @@ namespace DriverInstallHelper.View
     {
         private DownloadViewModel viewModel;
 
-        #region class DownloadWindw
+        #region class DownloadWindow
         /// <summary>
         /// The view model comes from the XAML DataContext, so it already exists once
         /// InitializeComponent returns.

@@ -29,8 +29,8 @@ namespace DriverInstallHelper.View
 
         private void Download_Click(object sender, RoutedEventArgs e)
         {
-            MainWindowViewModel mainViewModle = ((Button)sender).DataContext as MainWindowViewModel;
-            mainViewModle.InstallDriverCommand_Custom.Execute(mainViewModle.SelectedDevice);
+            MainWindowViewModel mainViewModel = ((Button)sender).DataContext as MainWindowViewModel;
+            mainViewModel.InstallDriverCommand_Custom.Execute(mainViewModel.SelectedDevice);
         }
 
         /// <summary>
@@ -71,9 +71,9 @@ namespace DriverInstallHelper.View
             // DataContext is inherited from the main window, which sets a MainWindowViewModel. The
             // search reruns through its timer.
             Button currentBtn = (Button)sender;
-            MainWindowViewModel mainViewModle = currentBtn.DataContext as MainWindowViewModel;
+            MainWindowViewModel mainViewModel = currentBtn.DataContext as MainWindowViewModel;
             
-            mainViewModle.StartDispatcherTimer();
+            mainViewModel.StartDispatcherTimer();
         }
     }
 }

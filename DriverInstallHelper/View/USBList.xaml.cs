@@ -64,8 +64,8 @@ namespace DriverInstallHelper.View
             // DataContext is inherited from the main window, which sets a MainWindowViewModel. The
             // search reruns through its timer.
             Button currentBtn = (Button)sender;
-            MainWindowViewModel mainViewModle = currentBtn.DataContext as MainWindowViewModel;
-            mainViewModle.StartDispatcherTimer();
+            MainWindowViewModel mainViewModel = currentBtn.DataContext as MainWindowViewModel;
+            mainViewModel.StartDispatcherTimer();
         }
     }
 }
