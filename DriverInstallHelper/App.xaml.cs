@@ -80,11 +80,11 @@ namespace DriverInstallHelper
             ViewModel.MainWindowViewModel.Log("MakeEnvironment CreateDLLStart start");
 
             // create temp folder
-            ExtraResources("DevConnectSNMP.dll");
+            ExtractResource("DevConnectSNMP.dll");
             ViewModel.MainWindowViewModel.Log("MakeEnvironment CreateDevConnectSNMP start");
 
             // create temp folder
-            ExtraResources("agentoid.dat");
+            ExtractResource("agentoid.dat");
             ViewModel.MainWindowViewModel.Log("MakeEnvironment Createagentoid start");
 
             // put the tempt path to Evinronment Path
@@ -119,7 +119,7 @@ namespace DriverInstallHelper
         /// Copies the embedded resource "DriverInstallHelper.&lt;name&gt;" to the temp folder,
         /// replacing any earlier copy. Errors are written to the console only.
         /// </summary>
-        private void ExtraResources(string resourceName)
+        private void ExtractResource(string resourceName)
         {
             string resourcePath = "DriverInstallHelper." + resourceName;
             Assembly myAssembly = Assembly.GetExecutingAssembly();

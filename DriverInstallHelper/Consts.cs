@@ -12,12 +12,12 @@ namespace DriverInstallHelper
         #region define constant value
 
         // for Debug
-        public static bool ADD_DEBUT_USB_DEVICE = false;
+        public static bool ADD_DEBUG_USB_DEVICE = false;
         /// <summary>
         /// These debug switches are mutable statics rather than const, so they can be flipped at
         /// runtime without a rebuild.
         /// </summary>
-        public static bool ADD_DEBUT_NET_DEVICE = false;
+        public static bool ADD_DEBUG_NET_DEVICE = false;
 
         /// <summary>
         /// When true, DownloadXMLFile returns at once and no device list is fetched, leaving

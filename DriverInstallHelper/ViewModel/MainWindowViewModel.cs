@@ -330,7 +330,7 @@ namespace DriverInstallHelper.ViewModel
 
         
         /// <summary>
-        /// start dispathcer timer
+        /// start dispatcher timer
         /// </summary>
         public void StartDispatcherTimer()
         {
@@ -669,7 +669,7 @@ namespace DriverInstallHelper.ViewModel
 
 
             //add debug device in usblist.
-            if(Consts.ADD_DEBUT_USB_DEVICE)
+            if(Consts.ADD_DEBUG_USB_DEVICE)
             {
                 DeviceInfo device = new DeviceInfo();
                 device.IsPrinter = true;
@@ -689,7 +689,7 @@ namespace DriverInstallHelper.ViewModel
             }
 
             //add debug device in netlist.
-            if (Consts.ADD_DEBUT_NET_DEVICE)
+            if (Consts.ADD_DEBUG_NET_DEVICE)
             {
                 DeviceInfo device = new DeviceInfo();
                 device.IsPrinter = true;
