@@ -605,13 +605,13 @@ namespace EnumUSBClassLibrary
             // Looks the ID up from a bare devnode handle, with no device information set. Returns
             // null on any non-success code.
             string ret = null;
-            uint deviceInstanceIdSize = OpenConstants.MAX_SIZE;
+            int deviceInstanceIdSize = OpenConstants.MAX_SIZE;
 
-            IntPtr buffer = Marshal.AllocHGlobal((int)deviceInstanceIdSize);
+            IntPtr buffer = Marshal.AllocHGlobal(deviceInstanceIdSize);
             int CM_RET = CM_Get_Device_ID(
                 devInst,
                 buffer,
-                (int)deviceInstanceIdSize,
+                deviceInstanceIdSize,
                 0);
 
             if (CM_RET == (int)CrPrefixedErrorCode.CR_SUCCESS)
@@ -633,8 +633,7 @@ namespace EnumUSBClassLibrary
         {
             string ret = null;
 
-            Guid da;
-            da = new Guid();
+            Guid da = new Guid();
             // An empty Guid fills the ref parameter. With DIGCF_ALLCLASSES it does not restrict
             // the set. DIGCF_PRESENT is not set, so non-present devices are scanned too.
             IntPtr deviceInfoSet = SetupDiGetClassDevs(ref da,
@@ -671,10 +670,9 @@ namespace EnumUSBClassLibrary
             string ret = null;
 
             uint DataBufferSize = OpenConstants.MAX_SIZE;
-            IntPtr DataBuffer = new IntPtr();
             // 1024 bytes hold 512 UTF-16 characters. A longer property makes the call fail, and
             // the method then returns null.
-            DataBuffer = Marshal.AllocHGlobal((int)DataBufferSize);
+            IntPtr DataBuffer = Marshal.AllocHGlobal((int)DataBufferSize);
             uint RequiredSize1 = 0;
             if (SetupDiGetDeviceRegistryProperty(deviceInfoSet,
                 ref da,
@@ -766,8 +764,7 @@ namespace EnumUSBClassLibrary
         {
             bool ret = false;
 
-            Guid da;
-            da = new Guid();
+            Guid da = new Guid();
 
             IntPtr deviceInfoSet = SetupDiGetClassDevs(ref da,
                                                                 enumrator,
@@ -848,8 +845,7 @@ namespace EnumUSBClassLibrary
             bool ret = false;
             string deviceKind = "";
 
-            Guid da;
-            da = new Guid();
+            Guid da = new Guid();
 
             IntPtr deviceInfoSet = SetupDiGetClassDevs(ref da,
                                                                 null,

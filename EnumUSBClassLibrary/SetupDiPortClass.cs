@@ -63,11 +63,9 @@ namespace EnumUSBClassLibrary
                             // "COM12" gives "12", which parses to 12. The StartsWith check is
                             // case-sensitive.
                             string numberText = portName.Substring(3); // COMn
-                            int number = 0;
                             try
                             {
-                                number = int.Parse(numberText);
-                                ret = number;
+                                ret = int.Parse(numberText);
                                 break;
                             }
                             catch

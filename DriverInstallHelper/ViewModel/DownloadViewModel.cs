@@ -92,7 +92,7 @@ namespace DriverInstallHelper.ViewModel
             }
         }
         public bool IsDownloading = false;
-        private WebClient client;
+        private NewWebClient client;
         #endregion
 
         public void OnProperty(string name)
@@ -115,12 +115,11 @@ namespace DriverInstallHelper.ViewModel
             if (isDownload)
             {
                 MainWindowViewModel.Log("Download StartDownload");
-                string filename = this.DestFile;
                 IsDownloading = true;
                 client = new NewWebClient(10);
                 client.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadFileCompleted);
                 client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(DownloadProgressChanged);
-                ((NewWebClient)client).DownloadFileAsyncWithTimeout(new Uri(this.URL), filename, Path.GetFileName(filename));
+                client.DownloadFileAsyncWithTimeout(new Uri(this.URL), this.DestFile, Path.GetFileName(this.DestFile));
             }
             else
             {
@@ -135,7 +134,7 @@ namespace DriverInstallHelper.ViewModel
         //キャンセル
         public void CancelDownload()
         {
-            ((NewWebClient)client).StopTimer();
+            client.StopTimer();
             client.CancelAsync();
             
         }

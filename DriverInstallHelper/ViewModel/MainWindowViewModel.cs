@@ -533,7 +533,7 @@ namespace DriverInstallHelper.ViewModel
                 for (int j = 0; j < deviceNode.ChildNodes.Count; j++)
                 {
                     var tempNode = deviceNode.ChildNodes[j];
-                    string temp = tempNode.OuterXml.ToString();
+                    string temp = tempNode.OuterXml;
                     if (CurrentOSArch == OSArch.X64)
                     {
                         if (temp.Contains(currentOSId) && temp.Contains("x64"))
@@ -560,10 +560,9 @@ namespace DriverInstallHelper.ViewModel
                 }
 
                 //Get download url
-                XmlNode fileNode = osNode;
-                URL_Driver = fileNode.InnerText.Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "");
+                URL_Driver = osNode.InnerText.Replace("\n", "").Replace(" ", "").Replace("\t", "").Replace("\r", "");
 
-                string size = fileNode.InnerXml.ToString();
+                string size = osNode.InnerXml;
                 size = size.Replace("<file size=\"", "");
                 int index = size.IndexOf('"');
                 size = size.Substring(0, index);
@@ -571,7 +570,7 @@ namespace DriverInstallHelper.ViewModel
 
 
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 URL_Driver = string.Empty;
                 URL_Driver_Size = 0;
@@ -980,7 +979,7 @@ namespace DriverInstallHelper.ViewModel
                     }
                 }
             }
-            catch (IOException e)
+            catch (IOException)
             {
                 temp = GetDeviceFromNetworkConfigFile(outputFile);
             }
@@ -1040,15 +1039,14 @@ namespace DriverInstallHelper.ViewModel
                 }
                 using (StreamWriter sw = new StreamWriter(filePath, true, Encoding.Default))
                 {
-                    string LogString = "[" + DateTime.Now + "." + DateTime.Now.Millisecond + "]" + message;
-                    sw.WriteLine(LogString);
+                    sw.WriteLine("[" + DateTime.Now + "." + DateTime.Now.Millisecond + "]" + message);
                     sw.Flush();
                     sw.Close();
                 }
             }
             catch (Exception e)
             {
-                throw new Exception("Log Create Error:" + e.Message.ToString());
+                throw new Exception("Log Create Error:" + e.Message);
             }
         }
 
