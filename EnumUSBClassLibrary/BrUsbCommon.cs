@@ -50,8 +50,8 @@ namespace EnumUSBClassLibrary
                 return ret;
             }
 
-            Guid da = new Guid();
-            IntPtr deviceInfoSet = SetupDiCommon.SetupDiGetClassDevs(ref da,
+            Guid classGuid = new Guid();
+            IntPtr deviceInfoSet = SetupDiCommon.SetupDiGetClassDevs(ref classGuid,
                                                             null,
                                                             IntPtr.Zero,
                                                             (uint)(SetupDiCommon.DiGetClassFlags.DIGCF_PRESENT

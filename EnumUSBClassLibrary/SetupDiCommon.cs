@@ -549,8 +549,8 @@ namespace EnumUSBClassLibrary
                 ret.Add(childDevinst);
             }
 
-            bool bGetNext = false;
-            while (!bGetNext)
+            bool bNoMoreSibling = false;
+            while (!bNoMoreSibling)
             {
                 UInt32 nextDevInst = 0;
                 if (CM_Get_Sibling(out nextDevInst, childDevinst, 0) == (int)CrPrefixedErrorCode.CR_SUCCESS)
@@ -559,7 +559,7 @@ namespace EnumUSBClassLibrary
                 }
                 else
                 {
-                    bGetNext = true;
+                    bNoMoreSibling = true;
                 }
                 // The sibling just found becomes the start of the next CM_Get_Sibling call.
                 childDevinst = nextDevInst;
@@ -571,9 +571,9 @@ namespace EnumUSBClassLibrary
         /// SetupDiGetDeviceInstanceId 
         /// </summary>
         /// <param name="deviceInfoSet"></param>
-        /// <param name="da"></param>
+        /// <param name="deviceInfoData"></param>
         /// <returns></returns>
-        public static string GetDeviceInstanceId(IntPtr deviceInfoSet, ref SP_DEVINFO_DATA da)
+        public static string GetDeviceInstanceId(IntPtr deviceInfoSet, ref SP_DEVINFO_DATA deviceInfoData)
         {
             // Returns null when SetupDiGetDeviceInstanceId fails, for example when the ID does not
             // fit in MAX_SIZE characters.
@@ -585,7 +585,7 @@ namespace EnumUSBClassLibrary
             StringBuilder DeviceInstanceId = new StringBuilder(DeviceInstanceIdSize);
 
             if (SetupDiGetDeviceInstanceId(deviceInfoSet,
-                ref da,
+                ref deviceInfoData,
                 DeviceInstanceId,
                 DeviceInstanceIdSize,
                 out RequiredSize))
@@ -633,10 +633,10 @@ namespace EnumUSBClassLibrary
         {
             string ret = null;
 
-            Guid da = new Guid();
+            Guid classGuid = new Guid();
             // An empty Guid fills the ref parameter. With DIGCF_ALLCLASSES it does not restrict
             // the set. DIGCF_PRESENT is not set, so non-present devices are scanned too.
-            IntPtr deviceInfoSet = SetupDiGetClassDevs(ref da,
+            IntPtr deviceInfoSet = SetupDiGetClassDevs(ref classGuid,
                                                             null,
                                                             IntPtr.Zero,
                                                             (uint)DiGetClassFlags.DIGCF_ALLCLASSES
@@ -665,7 +665,7 @@ namespace EnumUSBClassLibrary
         /// regType is passed as the out parameter, so the function overwrites it with the
         /// property's actual type. The value the caller passes is not read.
         /// </summary>
-        public static string GetDeviceRegistryPropertyValue(IntPtr deviceInfoSet, SP_DEVINFO_DATA da, uint property, uint regType)
+        public static string GetDeviceRegistryPropertyValue(IntPtr deviceInfoSet, SP_DEVINFO_DATA deviceInfoData, uint property, uint regType)
         {
             string ret = null;
 
@@ -675,7 +675,7 @@ namespace EnumUSBClassLibrary
             IntPtr DataBuffer = Marshal.AllocHGlobal((int)DataBufferSize);
             uint RequiredSize1 = 0;
             if (SetupDiGetDeviceRegistryProperty(deviceInfoSet,
-                ref da,
+                ref deviceInfoData,
                 property,
                 out regType,
                 DataBuffer,
@@ -764,9 +764,9 @@ namespace EnumUSBClassLibrary
         {
             bool ret = false;
 
-            Guid da = new Guid();
+            Guid classGuid = new Guid();
 
-            IntPtr deviceInfoSet = SetupDiGetClassDevs(ref da,
+            IntPtr deviceInfoSet = SetupDiGetClassDevs(ref classGuid,
                                                                 enumrator,
                                                                 IntPtr.Zero,
                                                                 (uint)(SetupDiCommon.DiGetClassFlags.DIGCF_PRESENT
@@ -845,9 +845,9 @@ namespace EnumUSBClassLibrary
             bool ret = false;
             string deviceKind = "";
 
-            Guid da = new Guid();
+            Guid classGuid = new Guid();
 
-            IntPtr deviceInfoSet = SetupDiGetClassDevs(ref da,
+            IntPtr deviceInfoSet = SetupDiGetClassDevs(ref classGuid,
                                                                 null,
                                                                 IntPtr.Zero,
                                                                 (uint)(SetupDiCommon.DiGetClassFlags.DIGCF_PRESENT

@@ -45,8 +45,8 @@ namespace EnumUSBClassLibrary
         {
             bool ret = false;
 
-            Guid da = new Guid(SetupDiCommon.DeviceSetupClass.IMAGE);
-            IntPtr deviceInfoSet = SetupDiCommon.SetupDiGetClassDevs(ref da,
+            Guid classGuid = new Guid(SetupDiCommon.DeviceSetupClass.IMAGE);
+            IntPtr deviceInfoSet = SetupDiCommon.SetupDiGetClassDevs(ref classGuid,
                                                             SetupDiCommon.SetupDiEnumrator.USB,
                                                             IntPtr.Zero,
                                                             (uint)SetupDiCommon.DiGetClassFlags.DIGCF_PRESENT);

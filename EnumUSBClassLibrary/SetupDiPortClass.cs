@@ -40,8 +40,8 @@ namespace EnumUSBClassLibrary
             string finder =
                    string.IsNullOrEmpty(vendorId) ? productId : vendorId + @"&" + productId;
 
-            Guid da = new Guid(SetupDiCommon.DeviceSetupClass.PORTS);
-            IntPtr deviceInfoSet = SetupDiCommon.SetupDiGetClassDevs(ref da,
+            Guid classGuid = new Guid(SetupDiCommon.DeviceSetupClass.PORTS);
+            IntPtr deviceInfoSet = SetupDiCommon.SetupDiGetClassDevs(ref classGuid,
                                                             SetupDiCommon.SetupDiEnumrator.USB,
                                                             IntPtr.Zero,
                                                             (uint)SetupDiCommon.DiGetClassFlags.DIGCF_PRESENT);

@@ -164,7 +164,7 @@ namespace USBClassLibrary
         /// <summary>
         /// 获取设备在系统中唯一标识符-ContainerID(序列号相关)
         /// </summary>
-        private bool GetContainerID(string _hardwareID)
+        private bool GetContainerID(string hardwareId)
         {
             string rootPath = @"SYSTEM\CurrentControlSet\Enum\USB";
             // Disposing this wrapper closes the shared LocalMachine root handle for the rest of
@@ -183,13 +183,13 @@ namespace USBClassLibrary
                             {
                                 if (key3 != null)
                                 {
-                                    var _hardwareId = GetRegValue(key3, "HardwareID");
-                                    if (_hardwareId is string[])
+                                    var hardwareIds = GetRegValue(key3, "HardwareID");
+                                    if (hardwareIds is string[])
                                     {
                                         var _containerId = GetRegValue(key3, "ContainerID").ToString();
                                         // The first device whose id list contains the given id
                                         // case-insensitively and has a non-empty ContainerID wins.
-                                        if ((_hardwareId as string[]).Any(n => n.ToLower() == _hardwareID.ToLower()) && !string.IsNullOrEmpty(_containerId))
+                                        if ((hardwareIds as string[]).Any(n => n.ToLower() == hardwareId.ToLower()) && !string.IsNullOrEmpty(_containerId))
                                         {
                                             properties["ContainerID"] = _containerId;
                                             return true;

@@ -706,14 +706,14 @@ namespace DriverInstallHelper.ViewModel
                 netDeviceList.Add(device);
             }
 
-            var device2 = NetDeviceList.Where(n => n.PrinterName == defaultname).FirstOrDefault();
-            if(device2 == null)
+            var defaultDevice = NetDeviceList.Where(n => n.PrinterName == defaultname).FirstOrDefault();
+            if(defaultDevice == null)
             {
-                device2 = usbDeviceList.Where(n => n.PrinterName == defaultname).FirstOrDefault();
+                defaultDevice = usbDeviceList.Where(n => n.PrinterName == defaultname).FirstOrDefault();
             }
-            if (device2 != null)
+            if (defaultDevice != null)
             {
-                device2.IsDefault = true;
+                defaultDevice.IsDefault = true;
             }
         }
 
@@ -905,9 +905,9 @@ namespace DriverInstallHelper.ViewModel
         private bool RefreshNetworkConfigFile(string outputFile)
         {
 
-            IntPtr plocalBlock = Marshal.StringToCoTaskMemAuto(Path.Combine(Path.Combine(Path.GetTempPath(), "DriverInstallHelper"), "agentoid.dat"));
+            IntPtr agentoidFile = Marshal.StringToCoTaskMemAuto(Path.Combine(Path.Combine(Path.GetTempPath(), "DriverInstallHelper"), "agentoid.dat"));
             // search net utility is failure if return value is not 0
-            if (NativeMethods.SearchNetworkPrinter(Marshal.StringToCoTaskMemAuto(outputFile), plocalBlock) != 0)
+            if (NativeMethods.SearchNetworkPrinter(Marshal.StringToCoTaskMemAuto(outputFile), agentoidFile) != 0)
             {
                 return false;
             }
